@@ -80,10 +80,10 @@ namespace LanriNex
 
 
                     Console.WriteLine("\nDownload completed at {0:HH:mm:ss tt}", DateTime.Now);
-                    Console.WriteLine("Extracting file to Folder " + destinationFolder + " ...");
-                    ZipFileExtensions.ExtractToDirectoryWithOverwrite(destination, destinationFolder);
                     CloseProcesses("BelsaniaHR");
                     CloseProcesses("BelsaniaTMSManager");
+                    Console.WriteLine("Extracting file to Folder " + destinationFolder + " ...");
+                    ZipFileExtensions.ExtractToDirectoryWithOverwrite(destination, destinationFolder);
                     Console.WriteLine("Update successful, press any key to exit :)");
                     Console.ReadLine();
             }

@@ -75,10 +75,10 @@ namespace LanriNex.Tests
         {
             var dest = Directory.CreateDirectory(Path.Combine(work, "dest")).FullName;
             File.WriteAllText(Path.Combine(dest, "readme.txt"), "old");
-            var standIn = Path.Combine(work, "BelsaniaHR");
+            var standIn = Path.Combine(dest, "BelsaniaHR");
             File.Copy("/bin/sleep", standIn);
             using var belsania = Process.Start(standIn, "60");
-            var url = Serve(Zip(("readme.txt", "new"), ("data/version.txt", "2")));
+            var url = Serve(Zip(("readme.txt", "new"), ("data/version.txt", "2"), ("BelsaniaHR", "v2")));
 
             var output = RunProgram(Ini(url));
 
@@ -86,6 +86,7 @@ namespace LanriNex.Tests
             Assert.Equal("new", File.ReadAllText(Path.Combine(dest, "readme.txt")));
             Assert.Equal("2", File.ReadAllText(Path.Combine(dest, "data", "version.txt")));
             Assert.True(belsania.WaitForExit(1000));
+            Assert.Equal("v2", File.ReadAllText(standIn));
         }
 
         [Fact]
