@@ -70,7 +70,7 @@ namespace LanriNex
                             {
                                 ws.Write(buffer, 0, bytesRead);
                                 totalRead += bytesRead;
-                                Console.Write(String.Format("\r{0:N2}%   ", (totalRead / totalBytes) * 100));
+                                Console.Write("\r{0:N2}%   ", (totalRead / totalBytes) * 100);
                             }
                                 
                         }
